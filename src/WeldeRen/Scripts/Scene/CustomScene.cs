@@ -83,7 +83,7 @@ namespace WeldeRen.Scripts.Scene
             }
             
             yield return new WaitForSeconds(delayStartLoading);
-            startedAsyncLoadInt.Invoke(sceneIndex);
+            startedAsyncLoadInt?.Invoke(sceneIndex);
             AsyncOperation operation = SceneManager.LoadSceneAsync(sceneIndex);
 
             while (!operation.isDone)
@@ -101,7 +101,7 @@ namespace WeldeRen.Scripts.Scene
                 // once.
                 if (progress > .9f)
                 {
-                    finishedAsyncLoadInt.Invoke(sceneIndex);
+                    finishedAsyncLoadInt?.Invoke(sceneIndex);
                 }
                 
                 yield return null;
@@ -117,7 +117,7 @@ namespace WeldeRen.Scripts.Scene
             
             yield return new WaitForSeconds(delayStartLoading);
             AsyncOperation operation = SceneManager.LoadSceneAsync(sceneName);
-            startedAsyncLoadString.Invoke(sceneName);
+            startedAsyncLoadString?.Invoke(sceneName);
 
             while (!operation.isDone)
             {
@@ -128,7 +128,7 @@ namespace WeldeRen.Scripts.Scene
 
                 if (progress > .9f)
                 {
-                    finishedAsyncLoadString.Invoke(sceneName);
+                    finishedAsyncLoadString?.Invoke(sceneName);
                 }
                 
                 yield return null;

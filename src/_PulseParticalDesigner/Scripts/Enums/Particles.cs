@@ -1,0 +1,15 @@
+namespace _PulseParticalDesigner.Scripts.Enums
+{
+    /// <summary>
+    /// Particle sprites a layer can show; each name except nothing and Off matches an image under
+    /// Resources/Images/Particles/Upscaled.
+    /// </summary>
+    public enum Particles
+    {
+        nothing,
+        Off,
+        Sparkle,
+        FireLevelTwo,
+        LightLevelThree
+    }
+}
