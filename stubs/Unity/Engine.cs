@@ -28,8 +28,6 @@ namespace UnityEngine
         internal static GameObject hovered;
 
         public static IReadOnlyList<GameObject> Roots => roots;
-        public static int SceneCount => scenes.Count;
-        public static string ActiveScene { get; private set; }
 
         #region Host
 
@@ -132,7 +130,6 @@ namespace UnityEngine
             scenes.Clear();
             pendingScene = -1;
             pendingAsync = null;
-            ActiveScene = null;
             hovered = null;
             EventSystem.current = null;
             InputAction.enabledActions.Clear();
@@ -497,7 +494,6 @@ namespace UnityEngine
         private static void LoadNow(int index)
         {
             foreach (GameObject root in roots.Where(r => !kept.Contains(r)).ToList()) DestroyNow(root);
-            ActiveScene = scenes[index].name;
             Build(scenes[index].build);
         }
 

@@ -69,7 +69,7 @@ namespace _PulseParticalDesigner.Scripts.Grid
                 JObject value = (JObject)particleObjectJProperties.Value;
 
                 //Setup the world position for the particle object (Layer)
-                Vector3 worldPosition = grid.GetWorldPosition(x, z) + new Vector3(0.0f,  currentLayer * cellSize, 0.0f);
+                Vector3 worldPosition = grid.GetWorldPosition(x, z) + new Vector3(0.0f,  int.Parse(key.Split(":")[1]) * cellSize, 0.0f);
                 
                 //Spawn in a new Particle Object (Layer)
                 ParticleObject particleObject = CustomInstantiate.SpawnGameObject()
@@ -167,7 +167,7 @@ namespace _PulseParticalDesigner.Scripts.Grid
                     
                     //Spawn in new Object
                     GameObject spawnedInParticleObjectGameObject = CustomInstantiate.SpawnGameObject()
-                        .Position(grid.GetWorldPosition(x, z))
+                        .Position(currentParticleObject.transform.position)
                         .Parent(currentParticleObject.transform.parent)
                         .Scale(currentParticleObject.transform.localScale)
                         .Name(newFrameCurrentKey)

@@ -94,7 +94,7 @@ namespace _WeldeRen.Scripts.Grid
         public void GetXZ(Vector3 worldPosition, out int x, out int z)
         {
             int x1 = Mathf.RoundToInt((worldPosition - _originPosition).x / _cellSize);
-            int z1 = Mathf.RoundToInt((worldPosition - _originPosition).z / _cellSize);
+            int z1 = Mathf.RoundToInt((worldPosition - _originPosition).z / _cellSize / _verticalOffset);
 
             var startingValue = new Vector3Int(x1, 0, z1);
 
