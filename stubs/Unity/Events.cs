@@ -44,7 +44,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> listeners = new();
 
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
 
         public void Invoke()
         {
@@ -59,7 +58,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction<T0>> listeners = new();
 
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
 
         public void Invoke(T0 arg0)
         {
@@ -78,9 +76,6 @@ namespace UnityEditor.Events
         public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => unityEvent.AddPersistent(call, null);
 
         public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call) => unityEvent.AddPersistent(call, Array.Empty<object>());
-
-        public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument) =>
-            unityEvent.AddPersistent(call, new object[] { argument });
 
         public static void AddStringPersistentListener(UnityEventBase unityEvent, UnityAction<string> call, string argument) =>
             unityEvent.AddPersistent(call, new object[] { argument });

@@ -209,9 +209,7 @@ namespace UnityEngine
         }
 
         public override bool keepWaiting => !download.IsCompleted;
-        public byte[] bytes => download.IsCompletedSuccessfully ? download.Result : Array.Empty<byte>();
-        public string error => download.IsFaulted ? download.Exception.InnerException.Message : null;
-        public Texture2D texture => Texture2D.FromPng(bytes);
+        public Texture2D texture => Texture2D.FromPng(download.IsCompletedSuccessfully ? download.Result : Array.Empty<byte>());
     }
 }
 

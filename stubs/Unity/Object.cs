@@ -185,8 +185,6 @@ namespace UnityEngine
         internal bool started;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 
     public class ScriptableObject : Object
