@@ -286,7 +286,7 @@ namespace UnityEngine
             var gameObject = (GameObject)obj;
             if (gameObject.IsLive && gameObject.activeInHierarchy) Deactivate(gameObject);
             MarkDestroyed(gameObject);
-            gameObject.transform.Attach(null);
+            gameObject.transform.parent?.children.Remove(gameObject.transform);
             roots.Remove(gameObject);
             kept.Remove(gameObject);
         }
