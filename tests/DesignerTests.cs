@@ -233,11 +233,12 @@ namespace Tests
         {
             CreateNew("Saved", 3, 2, 2);
             Run("key D", "key UpArrow", "click Canvas/Main UI/Set Origin", "click Canvas/Main UI/Particles/Sparkle",
-                "click Canvas/Main UI/Frames/Add Frame", "click Canvas/Main UI/Particles/FireLevelTwo", "click Canvas/Main UI/Export");
+                "click Canvas/Main UI/Frames/Add Frame", "click Canvas/Main UI/Particles/FireLevelTwo",
+                "type Canvas/Main UI/Space Between 0.5", "type Canvas/Main UI/Ticks Between Frame 3", "wait 1", "click Canvas/Main UI/Export");
 
             JObject saved = (JObject)JObject.Parse(File.ReadAllText(Path.Combine(Application.persistentDataPath, "ExportedAnimation", "Saved.json")))["Saved"];
             Assert.Equal(("3:2:2", "1:1:0", 1), ((string)saved["gridSize"], (string)saved["currentAnimationOriginPoint"], (int)saved["highestFrameCount"]));
-            Assert.Equal((0.1f, 1), ((float)saved["spaceBetween"], (int)saved["ticksBetweenFrame"]));
+            Assert.Equal((0.5f, 3), ((float)saved["spaceBetween"], (int)saved["ticksBetweenFrame"]));
             JToken cell = saved["animationObjects"].Single(o => (int)o["x"] == 1 && (int)o["z"] == 0);
             Assert.Equal(("Sparkle", "FireLevelTwo"), ((string)cell["particleObjects"]["0:1"]["particles"], (string)cell["particleObjects"]["1:1"]["particles"]));
 
@@ -245,7 +246,7 @@ namespace Tests
             Scenes.Register();
             OpenDesigner();
             Assert.Equal("Saved", Find<CustomDropdown>("Canvas/Load Menu/Existing Projects").dropdownItems.Single().itemName);
-            Run("select Canvas/Load Menu/Existing Projects 0", "click Canvas/Load Menu/Load");
+            Run("select Canvas/Load Menu/Existing Projects 0", "click Canvas/Load Menu/Load", "wait 1");
 
             Assert.Equal(6, GameObject.Find("Grid").transform.childCount);
             Assert.Equal(new[] { "000", "001", "Add Frame" }, Frames());
@@ -253,6 +254,7 @@ namespace Tests
             Assert.Equal("Sparkle", Sprite("1:0", "0:1").sprite.name);
             Assert.Equal(new Vector3(4, 4, 0), Sprite("1:0", "0:1").transform.position);
             Assert.Equal(Particles.FireLevelTwo, Sprite("1:0", "1:1").transform.parent.GetComponent<ParticleObject>().ReturnParticle());
+            Assert.Equal((0.5f, 3, "0.5", "3"), (Settings.spaceBetween, Settings.ticksBetweenFrame, Field("Space Between"), Field("Ticks Between Frame")));
         }
 
         [Fact]

@@ -138,6 +138,8 @@ namespace _PulseParticalDesigner.Scripts.UI
             loadNewMenu.SetActive(false);
             createNewMenu.SetActive(false);
             mainGameUI.SetActive(true);
+            spaceBetweenTilesInputField.text = $"{ParticleCreatorSettings.ParticleCreatorSettingsInstance.spaceBetween}";
+            ticksBetweenFrameInputField.text = $"{ParticleCreatorSettings.ParticleCreatorSettingsInstance.ticksBetweenFrame}";
         }
     }
 }
