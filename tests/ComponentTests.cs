@@ -164,6 +164,11 @@ namespace Tests
             Assert.True(first == null);
             Assert.True(CustomScene.Instance);
             Assert.Single(Engine.Roots, r => r.name == "Loader");
+
+            // With no listener on the started and finished actions.
+            CustomScene.Instance.LoadLevelAsync(1);
+            Engine.Run(2);
+            Assert.NotNull(GameObject.Find("Level Ground"));
         }
 
         [Fact]
@@ -183,7 +188,8 @@ namespace Tests
                 {
                     HttpListenerContext context = await server.GetContextAsync();
                     Interlocked.Increment(ref requests);
-                    await context.Response.OutputStream.WriteAsync(png);
+                    if (context.Request.Url.AbsolutePath == "/missing.png") context.Response.StatusCode = 404;
+                    else await context.Response.OutputStream.WriteAsync(png);
                     context.Response.Close();
                 }
             });
@@ -207,9 +213,13 @@ namespace Tests
             Assert.Equal((3f, 2f), (downloaded.rect.width, downloaded.rect.height));
             Assert.Equal(1, requests);
 
+            string missing = $"http://127.0.0.1:{port}/missing.png";
+            Assert.Same(defaultImage, images.DownloadImage(missing, false));
+            RunUntil(() => requests == 2);
             Assert.Same(defaultImage, images.DownloadImage(url, true));
             RunUntil(() => cache[url] != downloaded);
-            Assert.Equal(2, requests);
+            Assert.Equal(3, requests);
+            Assert.False(cache.ContainsKey(missing));
             server.Stop();
         }
 
@@ -378,7 +388,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ShiftPressKeyFiresOncePerPressHoldKeyFiresEachFrameAndPointerEventsFollowThePointer()
+        public void ShiftPressKeyFiresOncePerPressHoldKeyFiresEachFrameThenOnceOnReleaseAndPointerEventsFollowThePointer()
         {
             var events = new List<string>();
             PressKeyEvent escape = null, anyKey = null, atStart = null;
@@ -412,10 +422,10 @@ namespace Tests
             }
 
             Engine.Frame();
-            Assert.Equal(new[] { "start", "release" }, Take());
+            Assert.Equal(new[] { "start" }, Take());
             Engine.Press(KeyCode.Escape);
             Engine.Run(0.05f);
-            Assert.Equal(new[] { "escape", "any", "release", "release", "release" }, Take());
+            Assert.Equal(new[] { "escape", "any" }, Take());
             Engine.Release(KeyCode.Escape);
             Engine.Press(KeyCode.A);
             Engine.Press(KeyCode.Space);

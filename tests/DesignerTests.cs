@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using _PulseParticalDesigner.Scripts.Enums;
@@ -122,6 +123,26 @@ namespace Tests
         }
 
         [Fact]
+        public void ANewOrLoadedProjectReplacesTheEarlierGridAndStartsTheCursorOnItsFirstCellAndLayer()
+        {
+            CreateNew("Small", 2, 2, 1);
+            Run("click Canvas/Main UI/Export");
+            Engine.Reset();
+            Scenes.Register();
+            CreateNew("Big", 3, 3, 3);
+            Run("click Canvas/Main UI/Frames/Add Frame", "click Canvas/Main UI/Frames/Add Frame", "click Canvas/Main UI/Main Menu",
+                "click Canvas/Load Menu/New", "type Canvas/Create Menu/Layers 2", "click Canvas/Create Menu/Create");
+            Assert.Equal(("0", "0"), (Field("Frame"), Field("Layer")));
+            Assert.Equal(new[] { "000", "Add Frame" }, Frames());
+            Engine.Frame();
+            Assert.Equal(9, GameObject.Find("Grid").transform.childCount);
+
+            Run("key D", "key D", "key W", "key W", "key UpArrow", "click Canvas/Main UI/Main Menu",
+                "select Canvas/Load Menu/Existing Projects 0", "click Canvas/Load Menu/Load", "wait 0.1");
+            Assert.Equal(("0 : 0", "0"), (Field("Position"), Field("Layer")));
+        }
+
+        [Fact]
         public void CursorMovesByKeyAndHoldClampedToTheGridAndIgnoredOverTheUI()
         {
             CreateNew("Moves", 6, 2, 2);
@@ -220,12 +241,26 @@ namespace Tests
         [Fact]
         public void FieldsAndSpriteSizeFeedTheSettingsAndTheSprites()
         {
-            CreateNew("Fields", 2, 2, 1);
-            Run("type Canvas/Main UI/Space Between 0.5", "type Canvas/Main UI/Ticks Between Frame 3",
-                "click Canvas/Main UI/Particles/Sparkle", "slide Canvas/Main UI/Sprite Size 2", "wait 1");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                CreateNew("Fields", 2, 2, 1);
+                Assert.Equal("0.1", Field("Space Between"));
+                Run("type Canvas/Main UI/Space Between 0.5", "type Canvas/Main UI/Ticks Between Frame 3",
+                    "click Canvas/Main UI/Particles/Sparkle", "slide Canvas/Main UI/Sprite Size 2", "wait 1");
 
-            Assert.Equal((0.5f, 3), (Settings.spaceBetween, Settings.ticksBetweenFrame));
-            Assert.Equal(new Vector3(2, 2, 2), Sprite("0:0", "0:0").transform.localScale);
+                Assert.Equal((0.5f, 3), (Settings.spaceBetween, Settings.ticksBetweenFrame));
+                Assert.Equal(new Vector3(2, 2, 2), Sprite("0:0", "0:0").transform.localScale);
+
+                // An entry that is not a number keeps its setting and stops no other.
+                Run("type Canvas/Main UI/Space Between x", "type Canvas/Main UI/Ticks Between Frame 4", "wait 0.1");
+                Assert.Equal((0.5f, 4), (Settings.spaceBetween, Settings.ticksBetweenFrame));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

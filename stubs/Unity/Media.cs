@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -108,10 +109,21 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
+        [SerializeField] private AudioClip assignedClip;
         public float time;
         private float playAt = -1f;
         private float startedFrom;
+
+        /// <summary>Another clip starts from zero.</summary>
+        public AudioClip clip
+        {
+            get => assignedClip;
+            set
+            {
+                if (value != assignedClip) time = 0;
+                assignedClip = value;
+            }
+        }
 
         public void PlayDelayed(float delay)
         {
@@ -197,18 +209,21 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A real HTTP GET; yield it to wait until the download is done.</summary>
-    public class WWW : CustomYieldInstruction
+    /// <summary>A real HTTP GET; yield it to wait until the download is done. Dispose stops it.</summary>
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         private static readonly HttpClient client = new();
+        private readonly CancellationTokenSource cancel = new();
         private readonly Task<byte[]> download;
 
         public WWW(string url)
         {
-            download = client.GetByteArrayAsync(url);
+            download = client.GetByteArrayAsync(url, cancel.Token);
         }
 
         public override bool keepWaiting => !download.IsCompleted;
+        public string error => download.IsFaulted || download.IsCanceled ? download.Exception?.InnerException?.Message ?? "canceled" : null;
+        public void Dispose() => cancel.Cancel();
         public Texture2D texture => Texture2D.FromPng(download.IsCompletedSuccessfully ? download.Result : Array.Empty<byte>());
     }
 }

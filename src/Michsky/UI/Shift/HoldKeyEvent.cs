@@ -17,8 +17,8 @@ namespace Michsky.UI.Shift
         // Update is called once per frame
         void Update()
         {
-            // Both flags are rebuilt from the key state every frame. So holdAction runs on every
-            // frame the key is down and releaseAction on every frame it is up.
+            // isHolding follows the key every frame and isOn marks the first frame up after a hold.
+            // So holdAction runs on every frame the key is down and releaseAction once on release.
             if (Input.GetKey(hotkey))
             {
                 isHolding = true;
@@ -27,8 +27,8 @@ namespace Michsky.UI.Shift
 
             else
             {
+                isOn = isHolding;
                 isHolding = false;
-                isOn = true;
             }
 
             if (isOn == true && isHolding == false)

@@ -34,8 +34,14 @@ namespace WeldeRen.Scripts.Image
 
         private IEnumerator DownloadImage(string url)
         {
-            WWW www = new(url);
+            using WWW www = new(url);
             yield return www;
+
+            // A failed download caches nothing, so a later call downloads again.
+            if (!string.IsNullOrEmpty(www.error))
+            {
+                yield break;
+            }
 
             // The pivot is the bottom-left corner.
             Sprite newImage = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));

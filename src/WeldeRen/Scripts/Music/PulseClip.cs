@@ -15,10 +15,10 @@ namespace WeldeRen.Scripts.Music
 
         public void PlayCLip(AudioSource audioSource)
         {
-            // startPoint is the offset in seconds into the clip. startDelay is the wait in seconds
-            // before playback begins.
-            audioSource.time = startPoint;
+            // startPoint is the offset in seconds into the clip, set after the clip since a new
+            // clip starts from zero. startDelay is the wait in seconds before playback begins.
             audioSource.clip = audioClip;
+            audioSource.time = startPoint;
             audioSource.PlayDelayed(startDelay);
         }
 

@@ -153,6 +153,7 @@ namespace _PulseParticalDesigner.Scripts.Grid
                 spriteRenderer.color = normalColor;
                 spriteRenderer.sortingOrder = 0;
                 spriteRenderer.sprite = null;
+                ToggleGameObject();
                 return;
             }
 

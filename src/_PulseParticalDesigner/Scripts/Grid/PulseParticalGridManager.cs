@@ -81,9 +81,10 @@ namespace _PulseParticalDesigner.Scripts.Grid
             
             // The frame must exist before the cursor is drawn on it.
             CreateFrame(ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentFrame);
-            // The current frame is passed where a layer is expected here; other callers pass
-            // currentLayer.
-            DisplayCursorOnFrame(ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentCursorPosition, ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentFrame, true);
+            // A new grid starts the cursor on its first cell and layer, which every grid has.
+            ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentCursorPosition = Vector2.zero;
+            ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentLayer = 0;
+            DisplayCursorOnFrame(ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentCursorPosition, ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentLayer, true);
             StartCoroutine(HoldMoveLoop());
         }
 
@@ -170,8 +171,8 @@ namespace _PulseParticalDesigner.Scripts.Grid
 
             if (!fillGap)
             {
-                // Without gap filling, later frame numbers keep their values and only the counter
-                // drops by one.
+                // Without gap filling, later frame numbers keep their values, so the counter drops
+                // by one only when the highest frame goes.
                 DestroyImmediate(frameMenuTransform.GetChild(frameUI).gameObject);
 
                 foreach (GridObject gridObject in _gridXZ.ReturnAll())
@@ -180,8 +181,11 @@ namespace _PulseParticalDesigner.Scripts.Grid
                 }
 
                 // Clamped so the counter never goes below zero.
-                ParticleCreatorSettings.ParticleCreatorSettingsInstance.highestFrameCount =
-                    Math.Max(0, ParticleCreatorSettings.ParticleCreatorSettingsInstance.highestFrameCount - 1);
+                if (frameUI == ParticleCreatorSettings.ParticleCreatorSettingsInstance.highestFrameCount)
+                {
+                    ParticleCreatorSettings.ParticleCreatorSettingsInstance.highestFrameCount =
+                        Math.Max(0, ParticleCreatorSettings.ParticleCreatorSettingsInstance.highestFrameCount - 1);
+                }
                 return;
             }
             else

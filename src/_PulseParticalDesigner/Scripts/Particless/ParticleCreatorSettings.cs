@@ -155,6 +155,20 @@ namespace _PulseParticalDesigner.Scripts.Particless
             isFileLoaded = true;
             UIController.UIControllerInstance.LoadMainWindow();
             
+            //If an earlier project left a grid, wipe its frames and cells as loading does
+            if (PulseParticalGridManager.PulseParticalGridManagerInstance.ReturnGrid() != null)
+            {
+                for (int i = highestFrameCount, j = 0; j <= i; j++)
+                {
+                    PulseParticalGridManager.PulseParticalGridManagerInstance.DeleteFrame(0, true);
+                }
+                
+                foreach (GridObject gridObject in PulseParticalGridManager.PulseParticalGridManagerInstance.ReturnGrid().ReturnAll())
+                {
+                    gridObject.WipeGridObject();
+                }
+            }
+            
             //Create Clear Grid
             PulseParticalGridManager.PulseParticalGridManagerInstance.CreateClearGrid();
         }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Michsky.UI.ModernUIPack;
 using WeldeRen.Scripts.Gameobjectt;
 using TMPro;
@@ -62,7 +63,7 @@ namespace _PulseParticalDesigner.Scripts.UI
             currentPositionInputField.text = "0 : 0";
             currentFrameInputField.text = "0";
             currentLayerInputField.text = "0";
-            spaceBetweenTilesInputField.text = $"{spaceBetween}";
+            spaceBetweenTilesInputField.text = spaceBetween.ToString(CultureInfo.InvariantCulture);
             ticksBetweenFrameInputField.text = $"{ticksBetweenFrame}";
 
             //Setup Particle Menu
@@ -96,12 +97,16 @@ namespace _PulseParticalDesigner.Scripts.UI
             currentPositionInputField.text = $"{currentCursorPosition.x} : {currentCursorPosition.y}";
             currentFrameInputField.text = $"{currentFrame}";
             currentLayerInputField.text = $"{currentLayer}";
-            // Parsed every frame from the text fields; a blank or non-numeric entry throws here,
-            // and float parsing follows the current culture's decimal separator.
-            ParticleCreatorSettings.ParticleCreatorSettingsInstance.spaceBetween =
-                float.Parse(spaceBetweenTilesInputField.text);
-            ParticleCreatorSettings.ParticleCreatorSettingsInstance.ticksBetweenFrame =
-                int.Parse(ticksBetweenFrameInputField.text);
+            // Parsed every frame from the text fields, with a decimal point whatever the culture; a
+            // blank or non-numeric entry leaves its setting as it was.
+            if (float.TryParse(spaceBetweenTilesInputField.text, NumberStyles.Float, CultureInfo.InvariantCulture, out float spaceBetween))
+            {
+                ParticleCreatorSettings.ParticleCreatorSettingsInstance.spaceBetween = spaceBetween;
+            }
+            if (int.TryParse(ticksBetweenFrameInputField.text, out int ticksBetweenFrame))
+            {
+                ParticleCreatorSettings.ParticleCreatorSettingsInstance.ticksBetweenFrame = ticksBetweenFrame;
+            }
         }
 
         #endregion
@@ -138,7 +143,7 @@ namespace _PulseParticalDesigner.Scripts.UI
             loadNewMenu.SetActive(false);
             createNewMenu.SetActive(false);
             mainGameUI.SetActive(true);
-            spaceBetweenTilesInputField.text = $"{ParticleCreatorSettings.ParticleCreatorSettingsInstance.spaceBetween}";
+            spaceBetweenTilesInputField.text = ParticleCreatorSettings.ParticleCreatorSettingsInstance.spaceBetween.ToString(CultureInfo.InvariantCulture);
             ticksBetweenFrameInputField.text = $"{ParticleCreatorSettings.ParticleCreatorSettingsInstance.ticksBetweenFrame}";
         }
     }
