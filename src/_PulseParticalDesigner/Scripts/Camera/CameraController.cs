@@ -51,23 +51,23 @@ namespace _PulseParticalDesigner.Scripts.Camera
 
         public CameraDirection ReturnCurrentDirection()
         {
-            var vector3 = ParticleCreatorSettings.ParticleCreatorSettingsInstance.orbitalCamera.transform.rotation
+            var eulerAngles = ParticleCreatorSettings.ParticleCreatorSettingsInstance.orbitalCamera.transform.rotation
                 .eulerAngles;
 
             // Buckets the yaw into four quadrants. Boundaries are inclusive and checked in this
             // order, so 135 gives Left and 225 gives Right; anything outside 45..315 falls through
             // to Forward.
-            if (IsBetween(225, 315, vector3.y))
+            if (IsBetween(225, 315, eulerAngles.y))
             {
                 return CameraDirection.Right;
             }
 
-            if (IsBetween(45, 135, vector3.y))
+            if (IsBetween(45, 135, eulerAngles.y))
             {
                 return CameraDirection.Left;
             }
 
-            if (IsBetween(135, 225, vector3.y))
+            if (IsBetween(135, 225, eulerAngles.y))
             {
                 return CameraDirection.Back;
             }
@@ -79,7 +79,7 @@ namespace _PulseParticalDesigner.Scripts.Camera
         /// Ordered so each next entry is a quarter turn from the previous one; ReturnMoveOffset
         /// relies on this order to rotate by index.
         /// </summary>
-        private Vector2[] moveIndex = new Vector2[]
+        private Vector2[] moveOffsets = new Vector2[]
         {
             new Vector2(0, 1),
             new Vector2(1, 0),
@@ -115,24 +115,24 @@ namespace _PulseParticalDesigner.Scripts.Camera
 
             if (isUp)
             {
-                return moveIndex[currentIndex];
+                return moveOffsets[currentIndex];
             }
 
             if (isLeft)
             {
                 // Each branch wraps the index modulo 4, so facing Right (3) plus one wraps to
                 // entry 0.
-                return currentIndex + 1 < 4 ? moveIndex[currentIndex + 1] : moveIndex[currentIndex - 3];
+                return currentIndex + 1 < moveOffsets.Length ? moveOffsets[currentIndex + 1] : moveOffsets[currentIndex - 3];
             }
 
             if (isBack)
             {
-                return currentIndex + 2 < 4 ? moveIndex[currentIndex + 2] : moveIndex[currentIndex - 2];
+                return currentIndex + 2 < moveOffsets.Length ? moveOffsets[currentIndex + 2] : moveOffsets[currentIndex - 2];
             }
 
             if (isRight)
             {
-                return currentIndex + 3 < 4 ? moveIndex[currentIndex + 3] : moveIndex[currentIndex - 1];
+                return currentIndex + 3 < moveOffsets.Length ? moveOffsets[currentIndex + 3] : moveOffsets[currentIndex - 1];
             }
 
             return Vector2.zero;
@@ -171,12 +171,12 @@ namespace _PulseParticalDesigner.Scripts.Camera
             // Integer division, so an odd cell size loses the half: a cellSize of 3 gives an
             // offset of 1.
             var offset = cellSize / 2;
-            var vector = new Vector3(newPosition.x + offset, currentLayer * cellSize, newPosition.z + offset);
+            var followPosition = new Vector3(newPosition.x + offset, currentLayer * cellSize, newPosition.z + offset);
 
             AnimationController.AnimateTransform()
                 .AnimationSpeed(ParticleCreatorSettings.ParticleCreatorSettingsInstance.animationSpeed)
                 .AnimationType(WeldeRen.Scripts.Animations.AnimationType.MoveOriginToTargetWorld)
-                .SetVector3Target(vector)
+                .SetVector3Target(followPosition)
                 .AnimationCancelDistance(0.1f)
                 .Animate(ParticleCreatorSettings.ParticleCreatorSettingsInstance.orbitalCamera.Follow, true);
         }
@@ -188,13 +188,13 @@ namespace _PulseParticalDesigner.Scripts.Camera
         /// </summary>
         private Vector3 ReturnNewRotateWithClamp()
         {
-            int clampAmount = UnityEngine.Screen.width / 2;
+            int screenCentreX = UnityEngine.Screen.width / 2;
             var mousePosition = CustomPlayerInput.CustomPlayerInputInstance.mouseAxisX;
 
-            var amountToAdd = Mathf.Abs(clampAmount - mousePosition) / 10f;
+            var amountToAdd = Mathf.Abs(screenCentreX - mousePosition) / 10f;
 
-            Vector3 newVector = mousePosition > clampAmount ? new Vector3(0, -amountToAdd, 0) :
-                mousePosition < clampAmount ? new Vector3(0, amountToAdd, 0) :
+            Vector3 newVector = mousePosition > screenCentreX ? new Vector3(0, -amountToAdd, 0) :
+                mousePosition < screenCentreX ? new Vector3(0, amountToAdd, 0) :
                 Vector3.zero;
 
             return rotationOffset + newVector;
@@ -216,9 +216,9 @@ namespace _PulseParticalDesigner.Scripts.Camera
                 return;
             }
 
-            var newValue = CustomPlayerInput.CustomPlayerInputInstance.mouseScrollY;
+            var scrollY = CustomPlayerInput.CustomPlayerInputInstance.mouseScrollY;
 
-            if (newValue == 0)
+            if (scrollY == 0)
             {
                 isZooming = false;
                 return;
@@ -226,18 +226,18 @@ namespace _PulseParticalDesigner.Scripts.Camera
 
             isZooming = true;
 
-            var change = ParticleCreatorSettings.ParticleCreatorSettingsInstance.orbitalCamera.m_Lens.FieldOfView;
+            var fieldOfView = ParticleCreatorSettings.ParticleCreatorSettingsInstance.orbitalCamera.m_Lens.FieldOfView;
 
-            if (newValue > 0)
+            if (scrollY > 0)
             {
-                change -= ParticleCreatorSettings.ParticleCreatorSettingsInstance.scrollAnimationSpeed;
+                fieldOfView -= ParticleCreatorSettings.ParticleCreatorSettingsInstance.scrollAnimationSpeed;
             }
             else
             {
-                change += ParticleCreatorSettings.ParticleCreatorSettingsInstance.scrollAnimationSpeed;
+                fieldOfView += ParticleCreatorSettings.ParticleCreatorSettingsInstance.scrollAnimationSpeed;
             }
 
-            ParticleCreatorSettings.ParticleCreatorSettingsInstance.orbitalCamera.m_Lens.FieldOfView = change;
+            ParticleCreatorSettings.ParticleCreatorSettingsInstance.orbitalCamera.m_Lens.FieldOfView = fieldOfView;
         }
 
         private void HandleCameraRotate()

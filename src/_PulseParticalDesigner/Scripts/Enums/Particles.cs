@@ -1,7 +1,7 @@
 namespace _PulseParticalDesigner.Scripts.Enums
 {
     /// <summary>
-    /// Particle sprites a layer can show; each name except nothing and Off matches an image under
+    /// Particle sprites a layer can show; each name matches an image under
     /// Resources/Images/Particles/Upscaled.
     /// </summary>
     public enum Particles

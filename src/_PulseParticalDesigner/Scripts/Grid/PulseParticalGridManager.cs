@@ -128,18 +128,18 @@ namespace _PulseParticalDesigner.Scripts.Grid
             DisplayCursorOnFrame(ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentCursorPosition, ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentLayer, true);
         }
         
-        public void SelectFrame(int frameUI)
+        public void SelectFrame(int frameNumber)
         {
             if (!ParticleCreatorSettings.ParticleCreatorSettingsInstance.isFileLoaded)
             {
                 return;
             }
 
-            ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentFrame = (int) frameUI;
+            ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentFrame = frameNumber;
             DisplayCursorOnFrame(ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentCursorPosition, ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentLayer, true);
         }
 
-        public void DuplicateFrame(int frameUI)
+        public void DuplicateFrame(int frameNumber)
         {
             if (!ParticleCreatorSettings.ParticleCreatorSettingsInstance.isFileLoaded)
             {
@@ -155,14 +155,14 @@ namespace _PulseParticalDesigner.Scripts.Grid
             {
                 for (int z = 0; z < ParticleCreatorSettings.ParticleCreatorSettingsInstance.gridSize.z; z++)
                 {
-                    _gridXZ.GetGridObject(x, z).DuplicateFrame(frameUI, newFrameNumber);
+                    _gridXZ.GetGridObject(x, z).DuplicateFrame(frameNumber, newFrameNumber);
                 }
             }
             
             DisplayCursorOnFrame(ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentCursorPosition, ParticleCreatorSettings.ParticleCreatorSettingsInstance.currentLayer, true);
         }
 
-        public void DeleteFrame(int frameUI, bool fillGap)
+        public void DeleteFrame(int frameNumber, bool fillGap)
         {
             if (!ParticleCreatorSettings.ParticleCreatorSettingsInstance.isFileLoaded || _gridXZ == null)
             {
@@ -173,15 +173,15 @@ namespace _PulseParticalDesigner.Scripts.Grid
             {
                 // Without gap filling, later frame numbers keep their values, so the counter drops
                 // by one only when the highest frame goes.
-                DestroyImmediate(frameMenuTransform.GetChild(frameUI).gameObject);
+                DestroyImmediate(frameMenuTransform.GetChild(frameNumber).gameObject);
 
                 foreach (GridObject gridObject in _gridXZ.ReturnAll())
                 {
-                    gridObject.DeleteFrame(frameUI);
+                    gridObject.DeleteFrame(frameNumber);
                 }
 
                 // Clamped so the counter never goes below zero.
-                if (frameUI == ParticleCreatorSettings.ParticleCreatorSettingsInstance.highestFrameCount)
+                if (frameNumber == ParticleCreatorSettings.ParticleCreatorSettingsInstance.highestFrameCount)
                 {
                     ParticleCreatorSettings.ParticleCreatorSettingsInstance.highestFrameCount =
                         Math.Max(0, ParticleCreatorSettings.ParticleCreatorSettingsInstance.highestFrameCount - 1);
@@ -190,19 +190,19 @@ namespace _PulseParticalDesigner.Scripts.Grid
             }
             else
             {
-                DestroyImmediate(frameMenuTransform.GetChild(frameUI).gameObject);
+                DestroyImmediate(frameMenuTransform.GetChild(frameNumber).gameObject);
                 
                 // Renumbers the menu entries after the removed one so IDs keep matching sibling
                 // order; childCount - 1 skips the last child, which CreateFrame keeps after the
                 // frames.
-                for (int spriteRendID = frameUI; spriteRendID < frameMenuTransform.childCount - 1; spriteRendID++)
+                for (int frameID = frameNumber; frameID < frameMenuTransform.childCount - 1; frameID++)
                 {
-                    frameMenuTransform.GetChild(spriteRendID).GetComponent<FrameUI>().SetID(spriteRendID);
+                    frameMenuTransform.GetChild(frameID).GetComponent<FrameUI>().SetID(frameID);
                 }
                 
                 // Shifts every later frame down by one: frame x is cleared, then filled from x +
                 // 1. Deleting frame 2 of 5 moves 3 to 2, 4 to 3 and 5 to 4.
-                for (int x = frameUI; x <= ParticleCreatorSettings.ParticleCreatorSettingsInstance.highestFrameCount; x++)
+                for (int x = frameNumber; x <= ParticleCreatorSettings.ParticleCreatorSettingsInstance.highestFrameCount; x++)
                 {
                     foreach (GridObject grid in _gridXZ.ReturnAll())
                     {

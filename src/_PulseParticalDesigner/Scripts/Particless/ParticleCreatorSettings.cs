@@ -340,10 +340,10 @@ namespace _PulseParticalDesigner.Scripts.Particless
             else
             {
                 //Loop the project names
-                foreach (string animationName in allExistingAnimations)
+                foreach (string animationFileName in allExistingAnimations)
                 {
                     UIController.UIControllerInstance.existingProjectsDropdown
-                        .CreateNewItem(animationName.Replace(".json", ""), null);
+                        .CreateNewItem(animationFileName.Replace(".json", ""), null);
                 }
             }
             

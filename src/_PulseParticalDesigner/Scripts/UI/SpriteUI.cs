@@ -18,7 +18,7 @@ namespace _PulseParticalDesigner.Scripts.UI
             this.particles = particles;
             // The nothing entry uses its own UI sprite; every other value loads a sprite whose
             // file name equals the enum name, so renaming an enum member needs a matching image.
-            GetComponent<Image>().sprite = particles == Particles.nothing ? Resources.Load<Sprite>("Images/Particles/Upscaled/nothing_ui") : Resources.Load<Sprite>($"Images/Particles/Upscaled/{particles.ToString()}");
+            GetComponent<Image>().sprite = particles == Particles.nothing ? Resources.Load<Sprite>("Images/Particles/Upscaled/nothing_ui") : Resources.Load<Sprite>($"Images/Particles/Upscaled/{particles}");
         }
 
         public void SetParticle()
