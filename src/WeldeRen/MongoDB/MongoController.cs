@@ -65,13 +65,13 @@ namespace WeldeRen.MongoDB
 
             var filter = Builders<BsonDocument>.Filter.Eq(key, value);
 
-            var list = coll.Find(filter);
+            var matches = coll.Find(filter);
 
             // Counting runs a separate query before First fetches the match. Returns null when
             // nothing matches.
-            if (list.CountDocuments() > 0)
+            if (matches.CountDocuments() > 0)
             {
-                return list.First();
+                return matches.First();
             }
 
             return null;

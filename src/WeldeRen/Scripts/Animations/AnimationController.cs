@@ -309,8 +309,8 @@ namespace WeldeRen.Scripts.Animations
         public Enums.TransformAction transformAction;
         public Transform animatedTransform;
 
-        private Vector3 vector3;
-        private Quaternion quaternion;
+        private Vector3 targetVector;
+        private Quaternion targetRotation;
 
         private float transformSpeed;
         private float cancelDistance;
@@ -318,12 +318,12 @@ namespace WeldeRen.Scripts.Animations
         /// <summary>
         /// For scale and move actions; the rotation stays default.
         /// </summary>
-        public AnimationTransform(Enums.TransformAction transformAction, Transform animatedTransform, Vector3 vector3,
+        public AnimationTransform(Enums.TransformAction transformAction, Transform animatedTransform, Vector3 targetVector,
             float transformSpeed, float cancelDistance)
         {
             this.transformAction = transformAction;
             this.animatedTransform = animatedTransform;
-            this.vector3 = vector3;
+            this.targetVector = targetVector;
             this.transformSpeed = transformSpeed;
             this.cancelDistance = cancelDistance;
         }
@@ -331,12 +331,12 @@ namespace WeldeRen.Scripts.Animations
         /// <summary>
         /// For rotate actions; the vector stays zero.
         /// </summary>
-        public AnimationTransform(Enums.TransformAction transformAction, Transform animatedTransform, Quaternion quaternion,
+        public AnimationTransform(Enums.TransformAction transformAction, Transform animatedTransform, Quaternion targetRotation,
             float transformSpeed, float cancelDistance)
         {
             this.transformAction = transformAction;
             this.animatedTransform = animatedTransform;
-            this.quaternion = quaternion;
+            this.targetRotation = targetRotation;
             this.transformSpeed = transformSpeed;
             this.cancelDistance = cancelDistance;
         }
@@ -358,28 +358,28 @@ namespace WeldeRen.Scripts.Animations
             {
                 case Enums.TransformAction.ScaleTransform:
                     animatedTransform.localScale =
-                        Vector3.Lerp(animatedTransform.localScale, vector3, transformSpeed * Time.deltaTime);
-                    return Vector3.Distance(animatedTransform.localScale, vector3) <= cancelDistance;
+                        Vector3.Lerp(animatedTransform.localScale, targetVector, transformSpeed * Time.deltaTime);
+                    return Vector3.Distance(animatedTransform.localScale, targetVector) <= cancelDistance;
                 
                 case Enums.TransformAction.MoveTransformLocal:
                     animatedTransform.localPosition =
-                        Vector3.Lerp(animatedTransform.localPosition, vector3, transformSpeed * Time.deltaTime);
-                    return Vector3.Distance(animatedTransform.localPosition, vector3) <= cancelDistance;
+                        Vector3.Lerp(animatedTransform.localPosition, targetVector, transformSpeed * Time.deltaTime);
+                    return Vector3.Distance(animatedTransform.localPosition, targetVector) <= cancelDistance;
                 
                 case Enums.TransformAction.MoveTransformWorld:
                     animatedTransform.position =
-                        Vector3.Lerp(animatedTransform.position, vector3, transformSpeed * Time.deltaTime);
-                    return Vector3.Distance(animatedTransform.position, vector3) <= cancelDistance;
+                        Vector3.Lerp(animatedTransform.position, targetVector, transformSpeed * Time.deltaTime);
+                    return Vector3.Distance(animatedTransform.position, targetVector) <= cancelDistance;
                 
                 case Enums.TransformAction.RotateTransformLocal:
                     animatedTransform.localRotation =
-                        Quaternion.Lerp(animatedTransform.localRotation, quaternion, transformSpeed * Time.deltaTime);
-                    return Quaternion.Angle(animatedTransform.localRotation, quaternion) <= cancelDistance;
+                        Quaternion.Lerp(animatedTransform.localRotation, targetRotation, transformSpeed * Time.deltaTime);
+                    return Quaternion.Angle(animatedTransform.localRotation, targetRotation) <= cancelDistance;
                 
                 case Enums.TransformAction.RotateTransformWorld:
                     animatedTransform.rotation =
-                        Quaternion.Lerp(animatedTransform.rotation, quaternion, transformSpeed * Time.deltaTime);
-                    return Quaternion.Angle(animatedTransform.rotation, quaternion) <= cancelDistance;
+                        Quaternion.Lerp(animatedTransform.rotation, targetRotation, transformSpeed * Time.deltaTime);
+                    return Quaternion.Angle(animatedTransform.rotation, targetRotation) <= cancelDistance;
             }
 
             return true;

@@ -110,19 +110,19 @@ namespace _WeldeRen.Scripts.Grid
             list.Add(startingValue + new Vector3Int(isZOdd ? 1 : -1, 0, -1));
             list.Add(startingValue + new Vector3Int(0, 0, -1));
 
-            Vector3Int cloestValue = startingValue;
+            Vector3Int closestValue = startingValue;
 
             foreach (var pos in list)
             {
                 if (Vector3.Distance(worldPosition, GetWorldPosition(pos.x, pos.z)) <
-                    Vector3.Distance(worldPosition, GetWorldPosition(cloestValue.x, cloestValue.z)))
+                    Vector3.Distance(worldPosition, GetWorldPosition(closestValue.x, closestValue.z)))
                 {
-                    cloestValue = pos;
+                    closestValue = pos;
                 }
             }
 
-            x = cloestValue.x;
-            z = cloestValue.z;
+            x = closestValue.x;
+            z = closestValue.z;
         }
 
         public void SetGridObject(int x, int z, TGridObject value)
@@ -199,15 +199,15 @@ namespace _WeldeRen.Scripts.Grid
             private GameObject _cellPrefab;
             private Transform _cellParent;
 
-            public GridBuilder GridWidth(int cellWidth)
+            public GridBuilder GridWidth(int gridWidth)
             {
-                _gridWidth = cellWidth;
+                _gridWidth = gridWidth;
                 return this;
             }
 
-            public GridBuilder GridHeight(int cellHeight)
+            public GridBuilder GridHeight(int gridHeight)
             {
-                _gridHeight = cellHeight;
+                _gridHeight = gridHeight;
                 return this;
             }
 
