@@ -27,11 +27,11 @@ namespace _PulseParticalDesigner.Scripts.Grid
         //Lets store the gridObject so if we need to delete it we can wipe sprites held underneath too...
 
         private Dictionary<string, ParticleObject> particleObjects = new Dictionary<string, ParticleObject>();
-        private GameObject gridObjectPrefab;
-        private Transform gridObjectPrefabParent;
+        private GameObject cellGameObject;
+        private Transform cellParent;
         private ParticleObject lastParticleObject;
 
-        public GridObject(GridXZ<GridObject> grid, int x, int z, Transform gridObjectPrefabParent)
+        public GridObject(GridXZ<GridObject> grid, int x, int z, Transform cellParent)
         {
             //Fill local data with inputs
             this.grid = grid;
@@ -42,15 +42,15 @@ namespace _PulseParticalDesigner.Scripts.Grid
             GameObject cellPrefab = ParticleCreatorSettings.ParticleCreatorSettingsInstance.cellTexturePrefab;
             // The spawned cell object is the parent of all particle objects, so destroying it
             // removes them too.
-            gridObjectPrefab = CustomInstantiate.SpawnGameObject()
+            cellGameObject = CustomInstantiate.SpawnGameObject()
                 .Position(grid.GetWorldPosition(x, z))
-                .Parent(gridObjectPrefabParent)
+                .Parent(cellParent)
                 .Scale(cellPrefab.transform.localScale)
                 .Name($"{this.x}:{this.z}")
                 .Spawn(cellPrefab);
             
             //Store the parent the cell was spawned under
-            this.gridObjectPrefabParent = gridObjectPrefabParent;
+            this.cellParent = cellParent;
         }
 
 
@@ -74,7 +74,7 @@ namespace _PulseParticalDesigner.Scripts.Grid
                 //Spawn in a new Particle Object (Layer)
                 ParticleObject particleObject = CustomInstantiate.SpawnGameObject()
                     .Position(worldPosition)
-                    .Parent(gridObjectPrefab.transform)
+                    .Parent(cellGameObject.transform)
                     .Scale(Vector3.one)
                     .Name(key)
                     .Spawn(ParticleCreatorSettings.ParticleCreatorSettingsInstance.particleObjectPrefab)
@@ -131,7 +131,7 @@ namespace _PulseParticalDesigner.Scripts.Grid
         {
             // Only the scene object is destroyed; the dictionary still holds references to
             // destroyed objects.
-            GameObject.Destroy(gridObjectPrefab);
+            GameObject.Destroy(cellGameObject);
         }
         
         /// <summary>
@@ -260,7 +260,7 @@ namespace _PulseParticalDesigner.Scripts.Grid
             //Spawn in a new Particle Object (Layer)
             ParticleObject particleObject = CustomInstantiate.SpawnGameObject()
                 .Position(worldPosition)
-                .Parent(gridObjectPrefab.transform)
+                .Parent(cellGameObject.transform)
                 .Scale(Vector3.one)
                 .Name(key)
                 .Spawn(ParticleCreatorSettings.ParticleCreatorSettingsInstance.particleObjectPrefab)
