@@ -55,9 +55,7 @@ namespace _PulseParticalDesigner.Scripts.Grid
         private IEnumerator HoldMoveLoop()
         {
             HandleCameraControls(true);
-            // Repeats selectionSpeed times per second, e.g. 4 gives a 0.25 second wait; the
-            // division is floating point only if selectionSpeed is a float, otherwise 1 / n
-            // truncates to 0 for n above 1.
+            // Repeats selectionSpeed times per second, e.g. 4 gives a 0.25 second wait.
             yield return new WaitForSeconds(1 / ParticleCreatorSettings.ParticleCreatorSettingsInstance.selectionSpeed);
             // Each pass starts the next one, so the loop runs until the object stops its
             // coroutines; calling CreateClearGrid again starts a second loop.
